@@ -1,0 +1,9 @@
+namespace QuateVik
+{
+    /// <summary>
+    /// Empty public class with no members; nothing in these files refers to it.
+    /// </summary>
+    public class Class1
+    {
+    }
+}
