@@ -5,7 +5,7 @@ namespace ExifLib
     /// <summary>
     /// Enum containing all Exif TagIDs that this library knows how to read. 
     /// </summary>
-    public enum ExifTagsUseful : ushort
+    public enum ExifTags : ushort
     {
         /// <summary>0x010e</summary>
         ImageDescription = 0x010e, // Used by e.g. Powershot SX110, G10, EOS 5dMkII

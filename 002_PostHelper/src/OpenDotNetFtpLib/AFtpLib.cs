@@ -20,7 +20,7 @@ namespace OpenDotNetFtpLib
     /// </summary>
     public enum TransmissionState
     {
-        Success,
+        UploadingFinishedSuccessfully,
         Failed,
         LocalFileBiggerAsRemoteFile,
         ProofingDirExits,

@@ -40,7 +40,7 @@ namespace PostHelper
             List<string> _retunr = new List<string>();
             try
             {
-                foreach (var item in FB.GetGalleries())
+                foreach (global::FBDotNet.LJGallery item in FB.GetGalleries())
                 {
 
                     _retunr.Add(item.Name());

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Windows.Forms;
 using System.Xml;
+using MyFotkiAPI;
+using PhotobucketNet;
 
 namespace YandexFotkiAPI
 {

@@ -52,10 +52,8 @@ namespace PostHelper.Helper
                 // when this runs.
                 string[] files_to_zip = 
                 {
-                    @"Ionic.Zip.Reduced.dll",
+                    @"DotNetZip.dll",
                     @"MetroFramework.dll",
-                    @"MetroFramework.Design.dll",
-                    @"MetroFramework.Fonts.dll",
                     @"Newtonsoft.Json.dll",
                     @"QuateVik.dll",
                     @"PostHelper.exe"
