@@ -37,6 +37,23 @@ namespace PostHelper.GUI
             return (maxWidth + SystemInformation.VerticalScrollBarWidth);
         }
 
+        private void btnGetFoldersFromServer_Click(object sender, System.EventArgs e)
+        {
+            cmbFolderList.Items.Clear();
+            cmbFolderList.Items.AddRange(UploadServiceLocal.getFolders(UploadServiceLocal.StartPath).ToArray());
+            cmbFolderList.DropDownWidth = setWidth_comboBox(cmbFolderList);
+        }
+
+        private void btnOk_Click(object sender, System.EventArgs e)
+        {
+            RemotePath = cmbFolderList.Text;
+        }
+
+        private void btn_delete_Click(object sender, System.EventArgs e)
+        {
+            cmbFolderList.Items.Remove(cmbFolderList.SelectedItem);
+        }
+
         /// <summary>
         /// Обязательная переменная конструктора.
         /// </summary>
@@ -87,6 +104,7 @@ namespace PostHelper.GUI
             this.btnGetFoldersFromServer.TabIndex = 1;
             this.btnGetFoldersFromServer.Text = "Get from Server";
             this.btnGetFoldersFromServer.UseSelectable = true;
+            this.btnGetFoldersFromServer.Click += new System.EventHandler(this.btnGetFoldersFromServer_Click);
             // 
             // btnOk
             // 
@@ -97,6 +115,7 @@ namespace PostHelper.GUI
             this.btnOk.TabIndex = 2;
             this.btnOk.Text = "OK";
             this.btnOk.UseSelectable = true;
+            this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
             // 
             // label1
             // 
@@ -116,6 +135,7 @@ namespace PostHelper.GUI
             this.btn_delete.Size = new System.Drawing.Size(24, 23);
             this.btn_delete.TabIndex = 4;
             this.btn_delete.UseSelectable = true;
+            this.btn_delete.Click += new System.EventHandler(this.btn_delete_Click);
             // 
             // SelectFolder
             // 
