@@ -1,34 +1,45 @@
-using System;
 using System.Collections.Generic;
+using System.Xml;
 
 namespace YandexFotkiAPI
 {
     public class YaAlbum
     {
-        public YaAlbum(string entry) { throw new NotImplementedException(); }
-        public string ID { get; set; }
-        public string Title { get; set; }
-        public string LinkAlbum { get; set; }
-        public string LinkPhotoCollection { get; set; }
-        public string ParentAlbumLink { get; set; }
+        public string ID { get; private set; }
+        public string Title { get; private set; }
+        public string LinkAlbum { get; private set; }
+        public string LinkPhotoCollection { get; private set; }
+        public string ParentAlbumLink { get; private set; }
         public YaAlbum ParentAlbum { get; set; }
         public List<YaAlbum> ChildAlbums = new List<YaAlbum>();
-    }
-    public class YaAlbumCollection
-    {
-        public List<YaAlbum> Albums { get; set; }
-        public YaAlbum GetAlbum(string name) { throw new NotImplementedException(); }
-    }
-    internal class YaRequest
-    {
-        public PhotobucketNet.ResponseMessage RespMessage { get; set; }
-        public void GET(string url, Dictionary<string, string> p, bool json, Dictionary<string, string> headers) { throw new NotImplementedException(); }
-        public void POST(string url, string data, Dictionary<string, string> p, Dictionary<string, string> headers) { throw new NotImplementedException(); }
-    }
-    public class YandexFotkiException : MyFotkiAPI.MyFotkiException
-    {
-        public YandexFotkiException(string message, Exception inner) : base(message, inner) { }
-        public YandexFotkiException(string message) : base(message) { }
-        public YandexFotkiException(MyFotkiAPI.ErrorCode code, string message) : base(code, message) { }
+
+        /// <summary>
+        /// Reads an album from an Atom entry: either the children of a feed's entry or a whole
+        /// entry element. The entry must carry no XML declaration.
+        /// </summary>
+        public YaAlbum(string entry)
+        {
+            // Wrapping in a single root lets an entry fragment load as one document.
+            XmlDocument xDoc = new XmlDocument();
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(xDoc.NameTable);
+            nsmgr.AddNamespace("rt", "http://www.w3.org/2005/Atom");
+            nsmgr.AddNamespace("f", "yandex:fotki");
+            xDoc.LoadXml("<feed>" + entry + "</feed>");
+            var xRoot = xDoc.DocumentElement;
+
+            var id = xRoot.SelectSingleNode("//rt:id", nsmgr);
+            var title = xRoot.SelectSingleNode("//rt:title", nsmgr);
+            var self_link = xRoot.SelectSingleNode("//rt:link[@rel='self']/@href", nsmgr);
+            var photos_link = xRoot.SelectSingleNode("//rt:link[@rel='photos']/@href", nsmgr);
+            // An album nested in another links to its parent with rel='album'.
+            var parentAlbum = xRoot.SelectSingleNode("//rt:link[@rel='album']/@href", nsmgr);
+
+            // Missing elements leave properties null.
+            if (id != null) { ID = id.InnerText; }
+            if (title != null) { Title = title.InnerText; }
+            if (self_link != null) { LinkAlbum = self_link.Value; }
+            if (photos_link != null) { LinkPhotoCollection = photos_link.Value; }
+            if (parentAlbum != null) { ParentAlbumLink = parentAlbum.Value; }
+        }
     }
 }

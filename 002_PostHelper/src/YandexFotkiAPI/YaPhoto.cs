@@ -27,10 +27,10 @@ namespace YandexFotkiAPI
             try
             {
                 // Path.GetFullPath throws on strings with characters a path cannot hold, so an XML
-                // entry containing them falls through to the Atom parse. Text without such
-                // characters is taken as a local path.
+                // entry containing them falls through to the Atom parse. Mono on Unix accepts '<' in
+                // a path, so text holding it is taken as an entry too; other text is a local path.
                 System.IO.Path.GetFullPath(entry);
-                isPath = true;
+                isPath = !entry.Contains("<");
             }
             catch (Exception) { }
             if (isPath)

@@ -55,7 +55,7 @@ namespace YandexFotkiAPI
 				XmlNode nextNode = root.SelectSingleNode("//rt:link[@rel='next']/@href", nsmgr);
 				XmlNode entryNode = root.SelectSingleNode("//rt:entry", nsmgr);
 
-				while (entryNode.NextSibling != null)
+				while (entryNode != null)
 				{
 					Albums.Add(new YaAlbum(entryNode.InnerXml));
 					entryNode = entryNode.NextSibling;
@@ -229,7 +229,7 @@ namespace YandexFotkiAPI
 				XmlNode nextNode = root.SelectSingleNode("//rt:link[@rel='next']/@href", nsmgr);
 				XmlNode entryNode = root.SelectSingleNode("//rt:entry", nsmgr);
 
-				while (entryNode.NextSibling != null)
+				while (entryNode != null)
 				{
 					photos.Add(new YaPhoto(entryNode.InnerXml));
 					entryNode = entryNode.NextSibling;
@@ -240,6 +240,7 @@ namespace YandexFotkiAPI
 				else
 					AlbumLink = null;
 			}
+			PhotoCollection = new YaPhotoCollection { Photos = photos };
 		}
 
 		#region Phone Upload
