@@ -1,17 +1,21 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace ExifLib
 {
-    public class Exif { public Dictionary<ushort, string> Tags = new Dictionary<ushort, string>(); }
-    public class ExifLibException : Exception { }
-    public class ExifReader : IDisposable
+    /// <summary>
+    /// The tags read from one picture, formatted for display, by tag ID.
+    /// </summary>
+    public class Exif
     {
-        public ExifReader(Stream stream) { throw new NotImplementedException(); }
-        public byte[] GetJpegThumbnailBytes() { throw new NotImplementedException(); }
-        public bool GetTagValue<T>(ushort tagID, out T result) { throw new NotImplementedException(); }
-        public void GetMakerNotes(byte[] notes) { throw new NotImplementedException(); }
-        public void Dispose() { }
+        public Dictionary<ushort, string> Tags = new Dictionary<ushort, string>();
+    }
+
+    /// <summary>
+    /// Thrown by ExifReader for a stream that is not a JPEG with an EXIF block.
+    /// </summary>
+    public class ExifLibException : Exception
+    {
+        public ExifLibException(string message) : base(message) { }
     }
 }

@@ -1,7 +1,184 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using ExifMetaData;
 
 namespace ExifLib
 {
+    /// <summary>
+    /// Reads the EXIF block (APP1) of a JPEG from the stream's start: IFD0, the Exif sub-IFD and
+    /// IFD1 with its thumbnail, in either byte order. The stream stays open and is the caller's.
+    /// </summary>
+    public class ExifReader : IDisposable
+    {
+        class Entry
+        {
+            public ushort Type;
+            public int Count;
+            public int At;          // where the value starts in Data
+            public byte[] Data;
+            public bool Big;
+        }
+
+        // Bytes per value of the TIFF field types 1 (BYTE) to 10 (SRATIONAL)
+        static readonly int[] TypeSizes = { 0, 1, 1, 2, 4, 8, 1, 1, 2, 4, 8 };
+
+        readonly byte[] _tiff;      // the TIFF header and its IFDs; their offsets count from here
+        readonly bool _bigEndian;
+        readonly Dictionary<ushort, Entry> _tags = new Dictionary<ushort, Entry>();
+        readonly Dictionary<ushort, Entry> _thumbnailTags = new Dictionary<ushort, Entry>();
+
+        public ExifReader(Stream stream)
+        {
+            stream.Seek(0, SeekOrigin.Begin);
+            if (ExifMDReader.GetUInt16(Read(stream, 2), 0, true) != 0xFFD8)
+                throw new ExifLibException("Not a JPEG file");
+            while (_tiff == null)
+            {
+                byte[] segment = Read(stream, 4);
+                if (segment[0] != 0xFF || segment[1] == 0xDA)
+                    throw new ExifLibException("No EXIF block");
+                byte[] data = Read(stream, ExifMDReader.GetUInt16(segment, 2, true) - 2);
+                if (segment[1] == 0xE1 && data.Length > 14 && Encoding.ASCII.GetString(data, 0, 6) == "Exif\0\0")
+                    _tiff = data.Skip(6).ToArray();
+            }
+            if (_tiff[0] == 'I' && _tiff[1] == 'I') _bigEndian = false;
+            else if (_tiff[0] == 'M' && _tiff[1] == 'M') _bigEndian = true;
+            else throw new ExifLibException("Unknown byte order");
+
+            uint next = ReadIfd(_tiff, ExifMDReader.GetUInt32(_tiff, 4, _bigEndian), 0, _bigEndian, _tags);
+            object exifOffset;
+            if (GetTagValue(0x8769, out exifOffset))
+                ReadIfd(_tiff, Convert.ToInt64(exifOffset), 0, _bigEndian, _tags);
+            if (next != 0)
+                ReadIfd(_tiff, next, 0, _bigEndian, _thumbnailTags);
+        }
+
+        static byte[] Read(Stream stream, int count)
+        {
+            byte[] data = new byte[Math.Max(count, 0)];
+            int read = 0, n;
+            while (read < data.Length && (n = stream.Read(data, read, data.Length - read)) > 0)
+                read += n;
+            if (read < data.Length)
+                throw new ExifLibException("Unexpected end of file");
+            return data;
+        }
+
+        /// <summary>
+        /// Adds the entries of the IFD at data[at] to entries; values longer than four bytes lie at
+        /// origin plus their offset, and those outside data are left out. Returns the next IFD's offset.
+        /// </summary>
+        static uint ReadIfd(byte[] data, long at, long origin, bool big, Dictionary<ushort, Entry> entries)
+        {
+            if (at < 0 || at + 2 > data.Length)
+                return 0;
+            int count = ExifMDReader.GetUInt16(data, (int)at, big);
+            long end = at + 2 + count * 12;
+            for (int p = (int)at + 2; p + 12 <= Math.Min(end, data.Length); p += 12)
+            {
+                var e = new Entry { Type = ExifMDReader.GetUInt16(data, p + 2, big), Count = (int)ExifMDReader.GetUInt32(data, p + 4, big), Data = data, Big = big };
+                long size = e.Type < TypeSizes.Length ? (long)TypeSizes[e.Type] * e.Count : 0;
+                long value = size <= 4 ? p + 8 : origin + ExifMDReader.GetUInt32(data, p + 8, big);
+                if (size > 0 && value >= 0 && value + size <= data.Length)
+                {
+                    e.At = (int)value;
+                    entries[ExifMDReader.GetUInt16(data, p, big)] = e;
+                }
+            }
+            return end + 4 <= data.Length ? ExifMDReader.GetUInt32(data, (int)end, big) : 0;
+        }
+
+        /// <summary>
+        /// ASCII gives a string, BYTE and UNDEFINED a byte[], the other types a number (a double
+        /// for rationals) or, for more than one value, an object[]. With fractions a rational gives
+        /// int[] { numerator, denominator, ... } instead, and any other type null.
+        /// </summary>
+        static object Decode(Entry e, bool fractions)
+        {
+            int size = TypeSizes[e.Type];
+            if (fractions)
+                return size != 8 ? null : Enumerable.Range(0, e.Count * 2).Select(i => ExifMDReader.GetInt32(e.Data, e.At + i * 4, e.Big)).ToArray();
+            if (e.Type == 2)
+                return Encoding.ASCII.GetString(e.Data, e.At, e.Count).Split('\0')[0];
+            if (size == 1)
+                return e.Data.Skip(e.At).Take(e.Count).ToArray();
+            object[] values = Enumerable.Range(0, e.Count).Select(i =>
+            {
+                int p = e.At + i * size;
+                switch (e.Type)
+                {
+                    case 3: return (object)ExifMDReader.GetUInt16(e.Data, p, e.Big);
+                    case 4: return ExifMDReader.GetUInt32(e.Data, p, e.Big);
+                    case 5: return (double)ExifMDReader.GetUInt32(e.Data, p, e.Big) / ExifMDReader.GetUInt32(e.Data, p + 4, e.Big);
+                    case 8: return (short)ExifMDReader.GetUInt16(e.Data, p, e.Big);
+                    case 9: return ExifMDReader.GetInt32(e.Data, p, e.Big);
+                    default: return (double)ExifMDReader.GetInt32(e.Data, p, e.Big) / ExifMDReader.GetInt32(e.Data, p + 4, e.Big);
+                }
+            }).ToArray();
+            return values.Length == 1 ? values[0] : values;
+        }
+
+        /// <summary>
+        /// False when the tag is absent or its value is no T; an int[] asks for a rational's
+        /// numerators and denominators.
+        /// </summary>
+        public bool GetTagValue<T>(ushort tagID, out T result)
+        {
+            Entry e;
+            object value = _tags.TryGetValue(tagID, out e) ? Decode(e, typeof(T) == typeof(int[])) : null;
+            result = value is T ? (T)value : default(T);
+            return value is T;
+        }
+
+        /// <summary>The JPEG thumbnail that IFD1 points at, or null.</summary>
+        public byte[] GetJpegThumbnailBytes()
+        {
+            Entry start, length;
+            if (!_thumbnailTags.TryGetValue(0x0201, out start) || !_thumbnailTags.TryGetValue(0x0202, out length))
+                return null;
+            long at = Convert.ToInt64(Decode(start, false)), count = Convert.ToInt64(Decode(length, false));
+            return at + count <= _tiff.Length ? _tiff.Skip((int)at).Take((int)count).ToArray() : null;
+        }
+
+        /// <summary>
+        /// The entries of this file's MakerNote, decoded as GetTagValue does. Canon's start at once,
+        /// Olympus's after "OLYMP\0" and two bytes, Nikon's after "Nikon\0\x01" (style 1), after
+        /// "Nikon\0\x02", two bytes and a TIFF header of their own (style 3), else at once (style 2).
+        /// Their offsets count from the file's TIFF header except in style 3. Other makers give none.
+        /// </summary>
+        public Dictionary<ushort, object> GetMakerNotes(byte[] notes)
+        {
+            var entries = new Dictionary<ushort, Entry>();
+            string make, header = Encoding.ASCII.GetString(notes, 0, Math.Min(notes.Length, 8));
+            GetTagValue((ushort)ExifTags.Make, out make);
+            var maker = Enum.GetValues(typeof(EquipmentManufacturer)).Cast<EquipmentManufacturer>()
+                .FirstOrDefault(m => (make ?? "").StartsWith(m.ToString(), StringComparison.OrdinalIgnoreCase));
+            long origin = -_tags[(ushort)ExifTags.MakerNote].At, start = 0;
+            bool big = _bigEndian;
+            if (maker == EquipmentManufacturer.Olympus && header.StartsWith("OLYMP\0"))
+                start = 8;
+            else if (maker == EquipmentManufacturer.Nikon && header.StartsWith("Nikon\0\x02") && notes.Length > 18)
+            {
+                origin = 10;
+                big = notes[10] == 'M';
+                start = origin + ExifMDReader.GetUInt32(notes, 14, big);
+            }
+            else if (maker == EquipmentManufacturer.Nikon && header.StartsWith("Nikon\0\x01"))
+                start = 8;
+            else if (maker != EquipmentManufacturer.Canon && maker != EquipmentManufacturer.Nikon)
+                return new Dictionary<ushort, object>();
+            ReadIfd(notes, start, origin, big, entries);
+            return entries.ToDictionary(p => p.Key, p => Decode(p.Value, false));
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
     /// <summary>
     /// Enum containing all Exif TagIDs that this library knows how to read. 
     /// </summary>

@@ -1616,7 +1616,7 @@ namespace ExifMetaData
 			return GetUInt16(item.Data,index,item.IsBigEndian);
 		}
 
-		private ushort GetUInt16(byte[] array, int index, bool isBigEndian)
+		internal static ushort GetUInt16(byte[] array, int index, bool isBigEndian)
 		{
        		if (BitConverter.IsLittleEndian)
 			{
@@ -1636,7 +1636,7 @@ namespace ExifMetaData
 		{
 			return GetInt32(item.Data,index,item.IsBigEndian);
 		}
-		private int GetInt32(byte[] array, int index, bool isBigEndian)
+		internal static int GetInt32(byte[] array, int index, bool isBigEndian)
 		{
 			if(BitConverter.IsLittleEndian)
 			{
@@ -1654,7 +1654,7 @@ namespace ExifMetaData
 			return GetUInt32(item.Data,index,item.IsBigEndian);
 		}
 
-		private uint GetUInt32(byte[] array, int index, bool isBigEndian)
+		internal static uint GetUInt32(byte[] array, int index, bool isBigEndian)
 		{
 			if(BitConverter.IsLittleEndian)
 			{
