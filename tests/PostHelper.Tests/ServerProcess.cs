@@ -21,7 +21,7 @@ namespace PostHelper.Tests
         {
             get
             {
-                var dir = AppDomain.CurrentDomain.BaseDirectory;
+                var dir = Path.GetDirectoryName(typeof(ServerProcess).Assembly.Location);
                 while (!File.Exists(Path.Combine(dir, "PostHelper.slnx")))
                     dir = Path.GetDirectoryName(dir);
                 return dir;

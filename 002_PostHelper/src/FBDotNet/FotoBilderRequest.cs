@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Xml;
@@ -11,7 +12,8 @@ namespace FBDotNet {
         string user, password, challenge;
 
         internal HttpWebRequest req;
-        string url = "https://pics.livejournal.com/interface/simple";
+        // The appSettings entry "FotoBilderUrl" (App.config) can point the client at another server.
+        string url = ConfigurationManager.AppSettings["FotoBilderUrl"] ?? "https://pics.livejournal.com/interface/simple";
 
         public enum ReqType { GET, POST, PUT }
 
