@@ -23,4 +23,8 @@ namespace PhotobucketNet
     {
         Image, Video, None, All
     }
+    public enum ImageSize
+    {
+        S100x75, S160x120, S320x240, S640x480, S800x600, S1024x768, S1280x960, S1600x1200, S1048x1536, S2240x1680, UNKNOWN
+    }
 }

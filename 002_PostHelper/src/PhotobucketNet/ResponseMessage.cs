@@ -51,6 +51,7 @@ namespace PhotobucketNet
             // Holds the re-serialized document, which may differ from the raw reply text.
             _responseString = _responseXml.OuterXml;
             XmlNode node = _responseXml.SelectSingleNode("descendant::status");
+            _status = node != null && node.InnerText == "OK";
         }
     }
 }
