@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using FBDotNet;
 using PostHelper.Services.LJ_Pics;
 using Xunit;
@@ -15,29 +13,44 @@ namespace PostHelper.Tests
     public class LJTests : IDisposable
     {
         readonly ServerProcess _server;
-        readonly List<string> _log = new List<string>();
+        static readonly List<string> _log = new List<string>();
 
         public LJTests()
         {
             int port = ServerProcess.FreePort();
             _server = new ServerProcess("python3", "stubs/fotobilder/server.py --port " + port + " --user lj --password secret", port);
-            // ConfigurationManager reads the test host's .exe.config (not this assembly's .dll.config) and, under
-            // Mono, hands out a new read-only copy of appSettings on each read: set the entry in the configuration it keeps.
-            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var settings = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
-            settings.Remove("FotoBilderUrl");
-            settings.Add("FotoBilderUrl", "http://127.0.0.1:" + port + "/interface/simple");
-            LJ_Helper.FB = null; // every LJ_Helper shares one static client, made by the first that needs it
         }
 
         public void Dispose() => _server.Dispose();
 
-        void Log(Level lev, string msg) => _log.Add(lev + ": " + msg);
+        /// <summary>
+        /// FotoBilderRequest reads FotoBilderUrl from the application's config file, which the test host shares with
+        /// every test: each test runs in an AppDomain of its own whose config file points the client at the stand-in.
+        /// Statics (LJ_Helper.FB, the log) start afresh there.
+        /// </summary>
+        void InDomain(CrossAppDomainDelegate test)
+        {
+            string config = Path.Combine(ServerProcess.NewFolder(), "lj.config");
+            File.WriteAllText(config, "<configuration><appSettings><add key=\"FotoBilderUrl\" value=\"http://127.0.0.1:" + _server.Port + "/interface/simple\" /></appSettings></configuration>");
+            var domain = AppDomain.CreateDomain("lj", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(LJTests).Assembly.Location), ConfigurationFile = config });
+            try
+            {
+                domain.SetData("port", _server.Port);
+                domain.DoCallBack(test);
+            }
+            finally { AppDomain.Unload(domain); }
+        }
+
+        static int Port => (int)AppDomain.CurrentDomain.GetData("port");
+
+        static void Log(Level lev, string msg) => _log.Add(lev + ": " + msg);
 
         static LJ_Helper Helper(string pass) => new LJ_Helper("lj", false, false, "lj", pass);
 
         [Fact]
-        public void UploadPictureListCreatesTheGalleryAndUploadsEachPicture()
+        public void UploadPictureListCreatesTheGalleryAndUploadsEachPicture() => InDomain(UploadPictureListCreatesTheGalleryAndUploadsEachPictureIn);
+
+        static void UploadPictureListCreatesTheGalleryAndUploadsEachPictureIn()
         {
             string dir = Path.Combine(ServerProcess.RepoRoot, "tests", "PostHelper.Tests", "Data", "lj");
             var pics = new List<PictureFile> { new PictureFile(Path.Combine(dir, "a.jpg")), new PictureFile(Path.Combine(dir, "b.jpg")) };
@@ -55,7 +68,9 @@ namespace PostHelper.Tests
         }
 
         [Fact]
-        public void GetFoldersReturnsTheGalleryNamesSorted()
+        public void GetFoldersReturnsTheGalleryNamesSorted() => InDomain(GetFoldersReturnsTheGalleryNamesSortedIn);
+
+        static void GetFoldersReturnsTheGalleryNamesSortedIn()
         {
             var fb = new FBClient("lj", "secret");
             fb.CreateGal("summer & sea");
@@ -64,7 +79,9 @@ namespace PostHelper.Tests
         }
 
         [Fact]
-        public void WrongPasswordIsAnsweredWithAnErrorThatIsLogged()
+        public void WrongPasswordIsAnsweredWithAnErrorThatIsLogged() => InDomain(WrongPasswordIsAnsweredWithAnErrorThatIsLoggedIn);
+
+        static void WrongPasswordIsAnsweredWithAnErrorThatIsLoggedIn()
         {
             var ex = Assert.Throws<LJException>(() => new FBClient("lj", "wrong").GetGalleries());
             Assert.Equal(302, ex.code);
@@ -73,9 +90,11 @@ namespace PostHelper.Tests
         }
 
         [Fact]
-        public void OnlyWebPicturesLeaveNothingToSend()
+        public void OnlyWebPicturesLeaveNothingToSend() => InDomain(OnlyWebPicturesLeaveNothingToSendIn);
+
+        static void OnlyWebPicturesLeaveNothingToSendIn()
         {
-            var pics = new List<PictureFile> { new PictureFile("http://127.0.0.1:" + _server.Port + "/pic/0/1/x.jpg") };
+            var pics = new List<PictureFile> { new PictureFile("http://127.0.0.1:" + Port + "/pic/0/1/x.jpg") };
             Assert.True(Helper("secret").uploadPictureList(pics, null, Log));
             Assert.Equal(new[] { "Info: Nothing to send" }, _log);
             Assert.Null(LJ_Helper.FB);

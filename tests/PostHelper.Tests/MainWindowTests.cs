@@ -29,11 +29,12 @@ namespace PostHelper.Tests
             var app = Process.Start(new ProcessStartInfo("mono", "PostHelper.exe") { WorkingDirectory = Bin, UseShellExecute = false });
             try
             {
+                // Windows of this test process (whose entry assembly is the test host) may be listed too.
+                var version = typeof(MainFrame).Assembly.GetName().Version.ToString();
                 string title = null;
                 for (int i = 0; i < 60 && title == null; i++, Thread.Sleep(500))
-                    title = Run("xwininfo", "-root -tree").Split('\n').FirstOrDefault(l => l.Contains("PostHelper Version:"));
-                var version = typeof(MainFrame).Assembly.GetName().Version.ToString();
-                Assert.Contains("\"PostHelper Version: " + version + ", build: ", title);
+                    title = Run("xwininfo", "-root -tree").Split('\n').FirstOrDefault(l => l.Contains("\"PostHelper Version: " + version + ", build: "));
+                Assert.NotNull(title);
                 var built = File.GetLastWriteTime(typeof(MainFrame).Assembly.Location);
                 Assert.Contains(built.ToString("d"), title);
             }
