@@ -74,7 +74,8 @@ namespace PostHelper.Tests
             var version = typeof(MainFrame).Assembly.GetName().Version.ToString();
             Assert.Contains("<Manifest version =\"" + version + "\">", File.ReadAllText(Path.Combine(dir, "update.xml")));
             using (var zip = ZipFile.OpenRead(Path.Combine(dir, "PostHelper.zip")))
-                Assert.Equal(new[] { "DotNetZip.dll", "MetroFramework.dll", "Newtonsoft.Json.dll", "PostHelper.exe", "QuateVik.dll" },
+                Assert.Equal(new[] { "DotNetZip.dll", "MetroFramework.dll", "Newtonsoft.Json.dll", "PostHelper.exe", "QuateVik.dll",
+                    "System.Buffers.dll", "System.Memory.dll", "System.Numerics.Vectors.dll", "System.Resources.Extensions.dll", "System.Runtime.CompilerServices.Unsafe.dll" },
                     zip.Entries.Select(e => e.FullName).OrderBy(n => n));
         }
     }

@@ -56,6 +56,11 @@ namespace PostHelper.Helper
                     @"MetroFramework.dll",
                     @"Newtonsoft.Json.dll",
                     @"QuateVik.dll",
+                    @"System.Resources.Extensions.dll",
+                    @"System.Memory.dll",
+                    @"System.Buffers.dll",
+                    @"System.Numerics.Vectors.dll",
+                    @"System.Runtime.CompilerServices.Unsafe.dll",
                     @"PostHelper.exe"
                 };
 
