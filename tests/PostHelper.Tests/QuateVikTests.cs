@@ -13,6 +13,8 @@ namespace PostHelper.Tests
             char s = Path.DirectorySeparatorChar;
             Assert.Equal("a" + s + "b" + s + "c", Paths.BeautifyPath(@"a//b\\c/"));
             Assert.Equal("", Paths.BeautifyPath(""));
+            Assert.Equal(s + "photos" + s + "2016", Paths.BeautifyPath("//photos//2016"));
+            Assert.Equal("" + s + s + "server" + s + "share", Paths.BeautifyPath(@"\\server\share\"));
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace QuateVik.Storages
             // Fetch rid of dupblicated seperators and split into small fragments.
             Regex r = new Regex(@"[/\\]", RegexOptions.IgnoreCase);
             // Each run of slashes yields empty pieces, dropped here, so "a//b\\c" becomes "a",
-            // "b", "c"; a leading slash is lost too.
+            // "b", "c"; a leading slash, or the two of a network share, is put back below.
             List<string> splittedPath = r.Split(path).Where(s => s != string.Empty).ToList();
 
             // Unsplit into one beautifull path.
@@ -40,7 +40,8 @@ namespace QuateVik.Storages
 
             }
             // Store the beautifull, perfect path in path variable and return it.
-            path = string.Join(seperator, splittedPath);
+            string root = path.StartsWith(@"\\") ? seperator + seperator : (path[0] == '/' || path[0] == '\\') ? seperator : "";
+            path = root + string.Join(seperator, splittedPath);
             // On Windows, "C:/x//y" gives "C:\x\y", and "C:" alone gives "C:\".
             return path;
         }
