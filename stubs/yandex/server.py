@@ -2,8 +2,9 @@
 the service no longer offers: lets YandexAPI and AOAuthNET.OAuth2 run in tests.
 
 Serves the service document as JSON at /api/me/, the album list as Atom pages of at most `limit`
-entries linked by rel="next", album creation from a posted Atom entry, JPEG upload to an album's
-photos link (the file is kept under --root and served at its f:img link) and an album's photo list.
+entries linked by rel="next", album creation from a posted Atom entry (under the album that its
+rel="album" link names), JPEG upload to an album's photos link (the file is kept under --root and
+served at its f:img link) and an album's photo list.
 /authorize grants a code at once and shows it; /token trades it for a token, which every API call
 needs in "Authorization: OAuth <token>". Reached through http_proxy, so it accepts absolute-URI
 request lines. --albums N starts with albums "Album 1".."Album N", album i nested in album i // 3.
@@ -124,7 +125,11 @@ class Handler(BaseHTTPRequestHandler):
         title = entry.findtext("{%s}title" % ATOM, "").strip()
         if not title:
             return self.reply(400, "An album needs a title", "text/plain")
-        aid = add_album(title, entry.findtext("{%s}summary" % ATOM, "").strip())
+        link = entry.find("{%s}link[@rel='album']" % ATOM)
+        parent = re.fullmatch(re.escape(self.api) + r"album/(\d+)/", link.get("href", "")) if link is not None else None
+        if link is not None and (parent is None or parent.group(1) not in albums):
+            return self.reply(400, "No such parent album", "text/plain")
+        aid = add_album(title, entry.findtext("{%s}summary" % ATOM, "").strip(), parent and parent.group(1))
         self.reply(201, self.album_entry(aid))
 
     def photos(self, aid, query):

@@ -61,8 +61,14 @@ namespace PostHelper.Tests
                 Assert.Equal("Walk in Tver, day 2", Find(form, "txtTitle").Text);
                 Assert.Equal("travel,tver", Find(form, "txtTags").Text);
                 string link = "<a href=" + url + ">";
-                Assert.Equal("A cold morning by the river.<br />" + link + "<img src=\"http://pics.example/1.jpg\" alt=\"river\" /></a><br />"
-                    + link + "<img src=\"http://pics.example/2.jpg\" /></a><br /><br />" + link + "Читать дальше...</a>", Find(form, "txtSummary").Text);
+                string summary = "A cold morning by the river.<br />" + link + "<img src=\"http://pics.example/1.jpg\" alt=\"river\" /></a><br />"
+                    + link + "<img src=\"http://pics.example/2.jpg\" /></a><br /><br />" + link + "Читать дальше...</a>";
+                Assert.Equal(summary, Find(form, "txtSummary").Text);
+
+                // A page that can't be read gives no post: the last page is not linked to the new address.
+                Find(form, "txtUrl").Text = root + "2017/missing.html";
+                Click(form, "btnGetIt");
+                Assert.Equal(summary, Find(form, "txtSummary").Text);
             }
         }
 
@@ -100,8 +106,9 @@ namespace PostHelper.Tests
                 page += "<div id=\"post-u-10" + i + "\" class=\"post-asset asset\">\n<div class=\"asset-header\">\n"
                     + "<h2 class=\"asset-name page-header2\"><a href=\"http://u.example/10" + i + ".html\" class=\"subj-link\" >Day " + i + ": the river, again</a></h2>\n</div>\n"
                     + "<div class=\"asset-body\"><div class=\"user-icon\"><img src=\"http://pics.example/10" + i + ".jpg\" width=\"100\" alt=\"\" /><br /></div>\nText " + i + "\n</div></div>\n";
+                // The last item has no description.
                 feed += "<item><guid isPermaLink=\"true\">http://u.example/10" + i + ".html</guid><title>Day " + i + ": the river, again</title><link>http://u.example/10" + i + ".html</link>"
-                    + "<description>&lt;img src=\"http://pics.example/10" + i + ".jpg\" alt=\"\" /&gt;&lt;br /&gt;Text " + i + "</description></item>\n";
+                    + (i < 3 ? "<description>&lt;img src=\"http://pics.example/10" + i + ".jpg\" alt=\"\" /&gt;&lt;br /&gt;Text " + i + "</description>" : "") + "</item>\n";
             }
             return new Dictionary<string, string> { ["/"] = page + "</body></html>", ["/data/rss"] = feed + "</channel></rss>" };
         }

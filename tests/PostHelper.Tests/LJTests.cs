@@ -26,7 +26,7 @@ namespace PostHelper.Tests
         /// <summary>
         /// FotoBilderRequest reads FotoBilderUrl from the application's config file, which the test host shares with
         /// every test: each test runs in an AppDomain of its own whose config file points the client at the stand-in.
-        /// Statics (LJ_Helper.FB, the log) start afresh there.
+        /// Statics (the log) start afresh there.
         /// </summary>
         void InDomain(CrossAppDomainDelegate test)
         {
@@ -65,6 +65,13 @@ namespace PostHelper.Tests
             Assert.Equal(pics.Sum(p => p.FileLength), total);
             Assert.Equal(total, sent);
             Assert.Equal(new[] { "Info: a.jpg: Upload successfully finished", "Info: b.jpg: Upload successfully finished" }, _log);
+
+            // A picture that can't be read any more is not sent, and the client says why.
+            string gone = Path.Combine(ServerProcess.NewFolder(), "c.jpg");
+            File.Copy(pics[0].ImgPath, gone);
+            var missing = new LjPicture(gone);
+            File.Delete(gone);
+            Assert.Throws<FileNotFoundException>(() => lj.FB.Upload(0, missing));
         }
 
         [Fact]
@@ -76,6 +83,7 @@ namespace PostHelper.Tests
             fb.CreateGal("summer & sea");
             fb.CreateGal("autumn/2016");
             Assert.Equal(new[] { "autumn/2016", "summer & sea" }, Helper("secret").getFolders("", Log));
+            Assert.DoesNotContain("secret", fb.ToString());
         }
 
         [Fact]
@@ -85,8 +93,11 @@ namespace PostHelper.Tests
         {
             var ex = Assert.Throws<LJException>(() => new FBClient("lj", "wrong").GetGalleries());
             Assert.Equal(302, ex.code);
+            Assert.Empty(Helper("secret").getFolders("", Log));
+            // Each helper signs in with its own account, and without a log the error is only dropped.
             Assert.Empty(Helper("wrong").getFolders("", Log));
             Assert.Equal(new[] { "Error: " + ex.Message }, _log);
+            Assert.Empty(Helper("wrong").getFolders("", null));
         }
 
         [Fact]
@@ -95,9 +106,20 @@ namespace PostHelper.Tests
         static void OnlyWebPicturesLeaveNothingToSendIn()
         {
             var pics = new List<PictureFile> { new PictureFile("http://127.0.0.1:" + Port + "/pic/0/1/x.jpg") };
-            Assert.True(Helper("secret").uploadPictureList(pics, null, Log));
+            var lj = Helper("secret");
+            Assert.True(lj.uploadPictureList(pics, null, Log));
             Assert.Equal(new[] { "Info: Nothing to send" }, _log);
-            Assert.Null(LJ_Helper.FB);
+            Assert.Null(lj.FB);
+        }
+
+        [Fact]
+        public void GalleryIdsAbove32767AreRead()
+        {
+            var gal = (LJGallery)Assert.Single(new FBClient("lj", "secret").GetGals("<FBResponse><GetGalsResponse><Gal id=\"40000\" sortorder=\"40001\">"
+                + "<Name>big</Name><Sec>255</Sec><Date>2016-01-01</Date><TimeUpdate>2016-01-01</TimeUpdate><URL>http://u.example/gallery/40000</URL></Gal></GetGalsResponse></FBResponse>"));
+            Assert.Equal(new[] { 40000, 40001 }, new[] { gal.id, gal.sortorder });
+            gal = new LJGallery(new System.Collections.Specialized.NameValueCollection { { "id", "40000" }, { "sortorder", "40001" }, { "sec", "0" } });
+            Assert.Equal(new[] { 40000, 40001 }, new[] { gal.id, gal.sortorder });
         }
     }
 }

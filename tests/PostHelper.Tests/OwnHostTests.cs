@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -89,7 +90,12 @@ namespace PostHelper.Tests
                 Directory.CreateDirectory(Path.Combine(host.Root, "trip"));
                 var ex = Assert.Throws<MyFotkiApiException>(() => Helper(host.Port).CreateFolder("trip/.."));
                 Assert.Contains("bad name", ex.Message);
+                // A refused sign-in (here at a wrong API address) with no log callback ends in the host's own error.
+                Assert.Throws<MyFotkiApiException>(() => new OwnHost_Helper("own", false, false, "http://127.0.0.1:" + host.Port + "/wrong").getFolders("trip"));
             }
+            Func<string, bool> status = xml => new XmlResponseMessage(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml))).Status;
+            Assert.False(status("<reply><status>error</status></reply>"));
+            Assert.True(status("<reply><status>ok</status></reply>"));
             Assert.Throws<MyFotkiWebException>(() => Helper(ServerProcess.FreePort()).getFolders("trip"));
         }
     }

@@ -103,6 +103,11 @@ namespace PostHelper.Tests
                         Assert.Single(links);
                         Assert.Single(File.ReadAllLines(saved));
                         Assert.Single(log, l => l.EndsWith("already exist, skiped"));
+
+                        // Ticked box and no saved list: the job fails, and says why.
+                        File.Delete(saved);
+                        log = Press(frame, port, links);
+                        Assert.Contains(log, l => l.Contains("[Error] ") && l.Contains("Photobucket_Fuck.txt"));
                     });
             }
             finally { if (Directory.Exists(pb)) Directory.Delete(pb, true); }

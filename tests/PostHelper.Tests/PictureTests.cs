@@ -129,6 +129,15 @@ namespace PostHelper.Tests
                 Assert.Equal(camera + "Color Representation: Uncalibrated; " + exposure, Text(reader.GetSummary()));
             }
             Assert.Throws<IOException>(() => new ExifMDReader(typeof(PictureTests).Assembly.Location));
+
+            // Aperture is the APEX value Av given as an f-number, 2^(Av/2): here the FNumber tag (56/10) is made ApertureValue.
+            byte[] jpeg = File.ReadAllBytes(Data("exif-ii.jpg"));
+            int at = Enumerable.Range(0, jpeg.Length - 4).First(i => jpeg[i] == 0x9D && jpeg[i + 1] == 0x82 && jpeg[i + 2] == 5 && jpeg[i + 3] == 0);
+            jpeg[at] = 0x02;
+            jpeg[at + 1] = 0x92;
+            string apex = Path.Combine(ServerProcess.NewFolder(), "apex.jpg");
+            File.WriteAllBytes(apex, jpeg);
+            Assert.Equal(6.96, new ExifMDReader(apex).Aperture);
         }
     }
 }

@@ -68,6 +68,9 @@ namespace PostHelper.Tests
 
                 var album = api.CreateYaAlbum("Trip", null, "summer");
                 Assert.Equal("Trip", album.Title);
+                var inner = api.CreateYaAlbum("Sea & <sand>", album.LinkAlbum, "a \"b\" & c");
+                Assert.Equal("Sea & <sand>", inner.Title);
+                Assert.Equal(album.LinkAlbum, inner.ParentAlbumLink);
 
                 string path = Path.Combine(ServerProcess.NewFolder(), "photo.jpg");
                 using (var bitmap = new Bitmap(300, 300))
@@ -102,6 +105,9 @@ namespace PostHelper.Tests
                 Assert.Equal("Album 4", nested.ParentAlbum.Title);
                 Assert.Equal("Album 1", nested.ParentAlbum.ParentAlbum.Title);
                 Assert.Null(api.GetAlbum("Album 14"));
+                var again = new YandexAPI(api.AccessToken, api.ServiceDoc);
+                again.CreateAlbumCollection();
+                Assert.Equal(13, Count(again.AlbumCollection.Albums));
 
                 string path = Path.Combine(ServerProcess.NewFolder(), "notes.jpg");
                 File.WriteAllText(path, "not a picture");

@@ -482,8 +482,8 @@ namespace ExifMetaData
 			get
 			{
 				IfdItem iitem=(IfdItem)ifdItems[(ushort)ExifId.ApertureValue];
-				if(iitem!=null)	//this should be same as FNumber.
-					return Math.Round(GetRational(iitem,0),2);
+				if(iitem!=null)	//APEX value Av, f-number = 2^(Av/2): this should be same as FNumber.
+					return Math.Round(Math.Pow(2,GetRational(iitem,0)/2),2);
 				return double.NaN;
 			}
 		}

@@ -130,8 +130,8 @@ namespace FBDotNet {
                 LJGallery Gal = new LJGallery();
                 // Both attributes must exist; otherwise Attributes[...] is null and the read
                 // fails.
-                Gal.id = Convert.ToInt16(node.Attributes["id"].Value);
-                Gal.sortorder = Convert.ToInt16(node.Attributes["sortorder"].Value);
+                Gal.id = Convert.ToInt32(node.Attributes["id"].Value);
+                Gal.sortorder = Convert.ToInt32(node.Attributes["sortorder"].Value);
                 String xml = node.InnerXml;
                 ParseGallery(ref Gal, ref xml);
                 GalSet.Add(Gal);
@@ -189,8 +189,8 @@ namespace FBDotNet {
                 request.AddHeader("X-FB-UploadPic.ImageLength", data.Length.ToString());
                 request.AddHeader("X-FB-UploadPic.Meta.Filename", lj_p.name);
                 request.req.ContentLength = data.Length;
-            }catch(Exception e){
-                e.Message.ToString();
+            }catch(Exception){
+                throw;
             }
             if(galId != 0){
                 request.AddHeader("X-FB-UploadPic.Gallery._size", "1");
@@ -232,7 +232,7 @@ namespace FBDotNet {
         }
 
         public override string ToString() {
-            return "fb://" + user + ":" + password + '@';
+            return "fb://" + user + '@';
         }
     }
 }

@@ -87,6 +87,9 @@ namespace FBDotNet {
                 }
                 requestStream.Close();
             }catch(Exception){
+                // A failed send ends the request, so its connection is let go and the cause shown.
+                req.Abort();
+                throw;
             }
             return this.Go();
         }

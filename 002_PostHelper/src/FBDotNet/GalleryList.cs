@@ -42,10 +42,9 @@ namespace FBDotNet {
 
         public LJGallery(NameValueCollection kvp) {
             this.name = kvp.Get("name");
-            // Convert.ToInt16 throws OverflowException above 32767 and turns a missing key (null)
-            // into 0.
-            this.sortorder = Convert.ToInt16(kvp.Get("sortorder"));
-            this.id = Convert.ToInt16(kvp.Get("id"));
+            // Convert.ToInt32 turns a missing key (null) into 0.
+            this.sortorder = Convert.ToInt32(kvp.Get("sortorder"));
+            this.id = Convert.ToInt32(kvp.Get("id"));
             this.security = Convert.ToByte(kvp.Get("sec"));
             this.code = kvp.Get("code");
             this.dategal = kvp.Get("dategal");

@@ -62,6 +62,10 @@ namespace MyFotkiAPI {
             else
                 return id == photoObj.id && this.id == photoObj.id;
         }
+
+        public override int GetHashCode() {
+            return id.GetHashCode();
+        }
     }
 
 

@@ -57,6 +57,8 @@ namespace MyFotkiAPI {
             _responseString = _responseXml.OuterXml;
 
             var response = _responseXml.SelectSingleNode(@"descendant::status");
+            if (response != null)
+                _status = string.Equals(response.InnerText, "ok", System.StringComparison.OrdinalIgnoreCase);
 
         }
     }

@@ -33,8 +33,7 @@ namespace PostHelper
         #region Methods
         public override List<string> getFolders(string PathToSearch, PostHelper.WriteLog wl=null)
         {
-            // FB is static, so one client and its login are shared by every LJ_Helper; changing
-            // credentials later has no effect.
+            // Each helper keeps its own client, signed in with its own User and Pass.
             if(FB==null)
                 FB=new global::FBDotNet.FBClient(User, Pass);
             List<string> _retunr = new List<string>();
@@ -48,11 +47,11 @@ namespace PostHelper
             }
             catch (PostHelper.Services.LJ_Pics.LJException ex)
             {
-                wl(Level.Error, ex.Message);
+                wl?.Invoke(Level.Error, ex.Message);
             }
             catch (Exception ex)
             {
-                wl(Level.Error, ex.Message);
+                wl?.Invoke(Level.Error, ex.Message);
             }
             
             return _retunr;
@@ -131,8 +130,8 @@ namespace PostHelper
                 global::FBDotNet.LjPicture pic = new global::FBDotNet.LjPicture(item.ImgPath);
 
 
-                // A failed picture is only logged; its URL stays empty and the method still
-                // returns true.
+                // A failed picture is logged and the rest still go; its URL stays empty and the
+                // method returns false.
                 try
                 {
                     item.ImgUrl = FB.Upload(gal.id, pic);
@@ -141,18 +140,18 @@ namespace PostHelper
                 catch (PostHelper.Services.LJ_Pics.LJException ex)
                 {
                     wl(Level.Error, ex.Message);
-
+                    ret = false;
                 }
                 catch (Exception ex)
                 {
                     wl(Level.Error, ex.Message);
-
+                    ret = false;
                 }
 
             }
 
-            // Unsubscribed because FB is static and would otherwise call this helper again on
-            // later uploads.
+            // Unsubscribed so that later uploads do not report progress through this list's
+            // callbacks again.
             FB.UploadProgressEvent-= new FBClient.UploadProgressHandler(PBClient_UploadProgressChanged);
 
             return ret;
@@ -173,7 +172,7 @@ namespace PostHelper
         long TotalByteSend = 0;
         long StartTickCount = 0;
         [NonSerialized]
-        public static FBClient FB;
+        public FBClient FB;
         [NonSerialized]
         private PostHelper.ProgressEvent pe;
         [NonSerialized]

@@ -57,6 +57,8 @@ namespace PostHelper
 
     private void UploadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
+      if (e.Error != null)
+        WriteLog(Level.Error, e.Error.Message);
       while (isBusy)
       {
         System.Threading.Thread.Sleep(200);

@@ -54,6 +54,7 @@ namespace PostHelper
           ParseHTML();
         }
         catch { }
+        finally { myclient.Dispose(); }
       }
       else
       {
@@ -101,7 +102,7 @@ namespace PostHelper
         Post post = new Post();
         post.title = item.Title.Text;
         post.link = item.Id;
-        post.imgurl = GetImgLink(item.Summary.Text);
+        post.imgurl = item.Summary == null ? "" : GetImgLink(item.Summary.Text);
         Posts.Add(post);
       }
     }

@@ -57,8 +57,8 @@ namespace PostHelper
                     }
                     catch (MyFotkiApiException ex)
                     {
-                        // Throws a NullReferenceException if no log callback was passed.
-                        wl(Level.Error, "MyAPI authorization error: "+ex.ResponseMessage);
+                        // Logged only when a log callback was passed.
+                        wl?.Invoke(Level.Error, "MyAPI authorization error: "+ex.ResponseMessage);
                     }
         }
 

@@ -158,11 +158,11 @@ namespace PostHelper
             using (ExifReader reader = new ExifReader(st))
             {
                 var stream = reader.GetJpegThumbnailBytes();
+                // The MemoryStream must stay open as long as the Image lives, so it is not disposed.
                 if (stream != null)
-                    using (MemoryStream memory = new MemoryStream(stream))
                     {
                         //для упрощени. Если файл откроется - то игнорим сообщения
-                        img = Image.FromStream(memory);
+                        img = Image.FromStream(new MemoryStream(stream));
                     }
 
                 // The query is lazy; the ToArray call near the end is what actually runs it and
@@ -223,13 +223,18 @@ namespace PostHelper
                                             {
                                                 decimal _num =
                                                     Math.Abs(Math.Abs(tagDoubles[0]) - _rem*Math.Abs(tagDoubles[1]));
-                                                // Picks the third of a stop: for 5/3 the remainder
-                                                // is 2, 3/2 rounds to 2, so the result is "+1 2/3";
-                                                // for 1/3 it is "+1/3".
+                                                // Picks the third or half of a stop: for 5/3 the
+                                                // remainder is 2, 3/2 rounds to 2, so the result is
+                                                // "+1 2/3"; for 1/3 it is "+1/3", for 3/2 "+1 1/2".
                                                 decimal der = Math.Round(tagDoubles[1]/_num);
 
                                                 if (der == _magicnumber)
                                                     _multycity = 1;
+                                                else if (tagDoubles[1] == 2*_num)
+                                                {
+                                                    _multycity = 1;
+                                                    _magicnumber = 2;
+                                                }
                                                 else
                                                     _multycity = 2;
 

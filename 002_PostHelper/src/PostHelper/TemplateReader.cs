@@ -50,8 +50,8 @@ namespace PostHelper
 
       if (System.IO.File.Exists(sPath + "body.txt"))
       {
-        StreamReader sr = new StreamReader(sPath + "body.txt");
-        BodyTemplate = sr.ReadToEnd();
+        using (StreamReader sr = new StreamReader(sPath + "body.txt"))
+          BodyTemplate = sr.ReadToEnd();
       }
       else
       {
@@ -61,8 +61,8 @@ namespace PostHelper
       }
       if (System.IO.File.Exists(sPath + "footer.txt"))
       {
-        StreamReader sr = new StreamReader(sPath + "footer.txt");
-        FooterTemplate = sr.ReadToEnd();
+        using (StreamReader sr = new StreamReader(sPath + "footer.txt"))
+          FooterTemplate = sr.ReadToEnd();
       }
       else
       {
@@ -73,8 +73,8 @@ namespace PostHelper
       }
       if (System.IO.File.Exists(sPath + "header.txt"))
       {
-        StreamReader sr = new StreamReader(sPath + "header.txt");
-        HeaderTemplate = sr.ReadToEnd();
+        using (StreamReader sr = new StreamReader(sPath + "header.txt"))
+          HeaderTemplate = sr.ReadToEnd();
       }
       else
       {
@@ -87,8 +87,8 @@ namespace PostHelper
       }
       if (System.IO.File.Exists(sPath + "number.txt"))
       {
-        StreamReader sr = new StreamReader(sPath + "number.txt");
-        NumberTemplate = sr.ReadToEnd();
+        using (StreamReader sr = new StreamReader(sPath + "number.txt"))
+          NumberTemplate = sr.ReadToEnd();
       }
       else
       {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security;
 using System.Windows.Forms;
 using System.Xml;
 using MyFotkiAPI;
@@ -106,7 +107,8 @@ namespace YandexFotkiAPI
 
 		public YaAlbum CreateYaAlbum(string albName)
 		{
-			// Null strings concatenate as empty, so this album gets an empty summary element.
+			// Null strings escape and concatenate as empty, so this album gets an empty summary
+			// element and no parent.
 			return CreateYaAlbum(albName, null, null);
 		}
 
@@ -116,10 +118,12 @@ namespace YandexFotkiAPI
 			Dictionary<string, string> headers = new Dictionary<string, string>();
 			headers.Add("Authorization", "OAuth " + AccessToken);
 
+			// albParent is the parent album's link (its LinkAlbum); the text is escaped for XML.
 			string data =
 				@"<entry xmlns=""http://www.w3.org/2005/Atom"" xmlns:f=""yandex:fotki"">
-                             <title>" + albName + "</title>" +
-				"<summary>" + summary + "</summary></entry>";
+                             <title>" + SecurityElement.Escape(albName) + "</title>" +
+				"<summary>" + SecurityElement.Escape(summary) + "</summary>" +
+				(string.IsNullOrEmpty(albParent) ? "" : "<link href=\"" + SecurityElement.Escape(albParent) + "\" rel=\"album\"/>") + "</entry>";
 
 			YaRequest request = new YaRequest();
 			// The album is created by posting an Atom entry to the album list, and the returned
@@ -166,7 +170,7 @@ namespace YandexFotkiAPI
 		public YandexAPI(string Token, YaServiceDocument serviceDocument)
 		{
 			AccessToken = Token;
-			ServiceDocument = serviceDocument;
+			ServiceDoc = ServiceDocument = serviceDocument;
 		}
 
 		public YandexAPI(string token)
@@ -307,7 +311,10 @@ namespace YandexFotkiAPI
 			}
 			catch (WebException wEx)
 			{
-				// The body of the server's error response becomes the exception message.
+				// The body of the server's error response becomes the exception message; without a
+				// response the network error itself is passed on.
+				if (wEx.Response == null)
+					throw new YandexFotkiWebException(wEx);
 				ResponseMessage resp = new ResponseMessage(wEx.Response.GetResponseStream());
 				throw new YandexFotkiWebException(resp.ResponseString);
 			}

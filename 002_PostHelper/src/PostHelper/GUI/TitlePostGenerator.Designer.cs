@@ -46,9 +46,12 @@ namespace PostHelper.GUI
             }
             catch
             {
+                // A failed download leaves no page, so the last one is not parsed for this link.
+                HTML = null;
             }
             finally
             {
+                myWebClient.Dispose();
                 myWebClient = null;
             }
         }

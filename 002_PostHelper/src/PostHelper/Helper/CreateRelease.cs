@@ -34,13 +34,14 @@ namespace PostHelper.Helper
 </Manifest>";
             try
             {
-                // A failed write is only printed, so the zip step still runs and the release ships
-                // without a fresh manifest.
+                // A failed write is printed and stops the release, so no zip ships without a fresh
+                // manifest.
                 File.WriteAllText("update.xml", updateXmlStr);
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
