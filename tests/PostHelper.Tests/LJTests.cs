@@ -32,13 +32,10 @@ namespace PostHelper.Tests
         {
             string config = Path.Combine(ServerProcess.NewFolder(), "lj.config");
             File.WriteAllText(config, "<configuration><appSettings><add key=\"FotoBilderUrl\" value=\"http://127.0.0.1:" + _server.Port + "/interface/simple\" /></appSettings></configuration>");
+            // The domain is not unloaded: Mono's domain unloader now and then crashes the test host.
             var domain = AppDomain.CreateDomain("lj", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(LJTests).Assembly.Location), ConfigurationFile = config });
-            try
-            {
-                domain.SetData("port", _server.Port);
-                domain.DoCallBack(test);
-            }
-            finally { AppDomain.Unload(domain); }
+            domain.SetData("port", _server.Port);
+            domain.DoCallBack(test);
         }
 
         static int Port => (int)AppDomain.CurrentDomain.GetData("port");
