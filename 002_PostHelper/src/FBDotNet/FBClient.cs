@@ -178,20 +178,16 @@ namespace FBDotNet {
             FotoBilderRequest request = new FotoBilderRequest(user, password, FotoBilderRequest.ReqType.PUT, GetChallenge());
             byte[] data = null;
             request.OnUploadMediaProgress += this.UploadEventPasser;
-            try{
-                data = File.ReadAllBytes(lj_p.path);
-                string md5 = Tools.Md5Hex(data);
-                request.AddHeader("X-FB-Mode", "UploadPic");
-                request.AddHeader("X-FB-Auth", request.doAuth());
-                // The verifier binds the MD5 of the body to the upload mode.
-                request.AddHeader("X-FB-AuthVerifier", "md5=" + md5 + "&mode=UploadPic");
-                request.AddHeader("X-FB-UploadPic.MD5", md5);
-                request.AddHeader("X-FB-UploadPic.ImageLength", data.Length.ToString());
-                request.AddHeader("X-FB-UploadPic.Meta.Filename", lj_p.name);
-                request.req.ContentLength = data.Length;
-            }catch(Exception){
-                throw;
-            }
+            data = File.ReadAllBytes(lj_p.path);
+            string md5 = Tools.Md5Hex(data);
+            request.AddHeader("X-FB-Mode", "UploadPic");
+            request.AddHeader("X-FB-Auth", request.doAuth());
+            // The verifier binds the MD5 of the body to the upload mode.
+            request.AddHeader("X-FB-AuthVerifier", "md5=" + md5 + "&mode=UploadPic");
+            request.AddHeader("X-FB-UploadPic.MD5", md5);
+            request.AddHeader("X-FB-UploadPic.ImageLength", data.Length.ToString());
+            request.AddHeader("X-FB-UploadPic.Meta.Filename", lj_p.name);
+            request.req.ContentLength = data.Length;
             if(galId != 0){
                 request.AddHeader("X-FB-UploadPic.Gallery._size", "1");
                 request.AddHeader("X-FB-UploadPic.Gallery.0.GalID", galId.ToString());
